@@ -1,0 +1,11 @@
+using TMPro;
+using UnityEngine;
+
+[System.Serializable]
+public class StoreItem
+{
+	public string itemStoreID;
+	public int amount;
+	public TextMeshProUGUI priceText;
+	public TextMeshProUGUI descriptionText;
+}
