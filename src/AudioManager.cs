@@ -89,7 +89,7 @@ public class AudioManager : MonoBehaviour
         }
     }
 
-    internal void PlayPlaneSound(bool play, AudioClip ac = null)
+    internal void PlayPlaneSound(bool play = false, AudioClip ac = null)
     {
         // With sound off, calls are ignored, including Stop.
         if (soundOn)
