@@ -341,7 +341,7 @@ internal static class Scenes
     {
         GameObject root = Go("Skins");
         SkinsManager sm = root.AddComponent<SkinsManager>();
-        GameObject shop3d = Go("SkinShop3D", root.transform, false);
+        GameObject shop3d = ui.skinShopGo = Go("SkinShop3D", root.transform, false);
         sm.skinPlacementTransform = Go("Placement", shop3d.transform).transform;
         sm.distanceBetweenEachSkin = 3f;
         sm.planeSpeeds = new[] { 5, 6, 7, 8 };
