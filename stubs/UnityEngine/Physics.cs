@@ -13,7 +13,17 @@ namespace UnityEngine
         public bool enabled = true;
         public bool isTrigger;
 
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
+        Rigidbody body;
+        bool bodyFound;
+
+        public Rigidbody attachedRigidbody
+        {
+            get
+            {
+                if (!bodyFound) { body = GetComponentInParent<Rigidbody>(); bodyFound = true; }
+                return body;
+            }
+        }
 
         internal virtual float WorldRadius { get { return 0f; } }
     }
@@ -71,7 +81,7 @@ namespace UnityEngine
         internal static List<Rigidbody> bodies = new List<Rigidbody>();
         internal static bool dirty = true;
         static Entry[] entries = new Entry[256];
-        static int count;
+        static int count, rebuilds;
         static float maxRadius;
         static readonly Dictionary<long, List<int>> grid = new Dictionary<long, List<int>>();
         static HashSet<long> touching = new HashSet<long>();
@@ -90,13 +100,13 @@ namespace UnityEngine
         static void Rebuild()
         {
             dirty = false;
-            colliders.RemoveAll(c => c.destroyed);
+            if (++rebuilds % 100 == 0) colliders.RemoveAll(c => c.destroyed);
             foreach (List<int> list in grid.Values) list.Clear();
             count = 0;
             maxRadius = 0;
             foreach (Collider c in colliders)
             {
-                if (!c.enabled || !c.gameObject.activeInHierarchy) continue;
+                if (!c.enabled || c.destroyed || !c.gameObject.activeSelf || !c.gameObject.activeInHierarchy) continue;
                 if (count == entries.Length) Array.Resize(ref entries, count * 2);
                 var e = new Entry { collider = c, position = c.transform.position, radius = c.WorldRadius, layer = c.gameObject.layer, hasBody = c.attachedRigidbody != null };
                 maxRadius = Math.Max(maxRadius, e.radius);
@@ -107,13 +117,13 @@ namespace UnityEngine
             }
         }
 
-        static bool Usable(ref Entry e, int mask)
+        static bool Usable(ref Entry e, int mask, bool fresh = false)
         {
-            return (mask & (1 << e.layer)) != 0 && !e.collider.destroyed && e.collider.enabled && e.collider.gameObject.activeInHierarchy;
+            return (mask & (1 << e.layer)) != 0 && (fresh || !e.collider.destroyed && e.collider.enabled && e.collider.gameObject.activeInHierarchy);
         }
 
         /// <summary>Indices of the entries that overlap the sphere, in the found list.</summary>
-        static void Overlap(Vector3 position, float radius, int mask)
+        static void Overlap(Vector3 position, float radius, int mask, bool fresh = false)
         {
             if (dirty) Rebuild();
             found.Clear();
@@ -126,7 +136,7 @@ namespace UnityEngine
                     if (!grid.TryGetValue(Key(cx, cz), out List<int> cell)) continue;
                     foreach (int i in cell)
                     {
-                        if (!Usable(ref entries[i], mask)) continue;
+                        if (!Usable(ref entries[i], mask, fresh)) continue;
                         float r = radius + entries[i].radius;
                         if ((entries[i].position - position).sqrMagnitude <= r * r) found.Add(i);
                     }
@@ -191,10 +201,10 @@ namespace UnityEngine
         /// <summary>One fixed step: rigidbodies move, then triggers that begin to overlap a collider send OnTriggerEnter.</summary>
         internal static void Simulate(float dt)
         {
-            bodies.RemoveAll(b => b.destroyed);
+            if (rebuilds % 100 == 0) bodies.RemoveAll(b => b.destroyed);
             foreach (Rigidbody rb in bodies)
             {
-                if (!rb.gameObject.activeInHierarchy) { rb.velocity = Vector3.zero; rb.acceleration = Vector3.zero; continue; }
+                if (rb.destroyed || !rb.gameObject.activeSelf || !rb.gameObject.activeInHierarchy) { rb.velocity = Vector3.zero; rb.acceleration = Vector3.zero; continue; }
                 rb.velocity = (rb.velocity + rb.acceleration * dt) * Math.Max(0f, 1f - rb.drag * dt);
                 rb.acceleration = Vector3.zero;
                 if (rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * dt;
@@ -206,7 +216,7 @@ namespace UnityEngine
             for (int i = 0; i < count; i++)
             {
                 if (!entries[i].collider.isTrigger) continue;
-                Overlap(entries[i].position, entries[i].radius, -1);
+                Overlap(entries[i].position, entries[i].radius, -1, true);
                 foreach (int j in found)
                 {
                     if (j == i || !(entries[i].hasBody || entries[j].hasBody)) continue;
