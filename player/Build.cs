@@ -33,11 +33,6 @@ internal static class Build
         return t;
     }
 
-    internal static TMP_InputField Field(string name, Transform parent)
-    {
-        return Add<TMP_InputField>(name, parent);
-    }
-
     internal static Image Image(string name, Transform parent)
     {
         return Add<Image>(name, parent);

@@ -88,6 +88,8 @@ internal static class Program
             Console.WriteLine("unknown method: " + target);
             return;
         }
+        foreach (MonoBehaviour b in Engine.behaviours)
+            if (b is TMP_InputField input && input.onEdit == target) input.text = arg ?? "";
         object[] args = method.GetParameters().Length == 0 ? new object[0]
             : new[] { Convert.ChangeType(arg ?? "", method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
         Engine.Call(mb, method, args);

@@ -67,7 +67,7 @@ internal static class Scenes
         ui.shieldCountText = Text("ShieldCount", ui.currencyDisplayGo.transform, "0");
 
         Transform menu = (ui.menuScreen = Go("Menu", c)).transform;
-        ui.nameInputField = Field("NameField", menu);
+        ui.nameInputField = Field("NameField", menu, "OnNameInputDeselect");
         GameObject extraBaby = Button("ExtraBaby", menu);
         ui.buyExtraBabyButtonAnimator = extraBaby.AddComponent<Animator>();
         ui.extraBabyCostText = Text("ExtraBabyCost", extraBaby.transform);
@@ -156,10 +156,10 @@ internal static class Scenes
         ui.avgBabiesStatText = Text("AverageBabies", stats);
 
         Transform cheat = (ui.eggSpawnCheatGo = Go("EggCheatPopup", c, false)).transform;
-        ui.startingEggsIF = Field("StartingEggs", cheat);
-        ui.eggsPerSecondIF = Field("EggsPerSecond", cheat);
-        ui.goldenEggChanceIF = Field("GoldenEggChance", cheat);
-        ui.startingBabiesIF = Field("StartingBabies", cheat);
+        ui.startingEggsIF = Field("StartingEggs", cheat, "OnStartingEggsValueChanged");
+        ui.eggsPerSecondIF = Field("EggsPerSecond", cheat, "OnEggsPerSecondValueChanged");
+        ui.goldenEggChanceIF = Field("GoldenEggChance", cheat, "OnGoldenEggChanceValueChanged");
+        ui.startingBabiesIF = Field("StartingBabies", cheat, "OnStartingBabiesValueChanged");
         ui.totalEggsText = Text("TotalEggs", cheat);
 
         ui.playerIndicatorParent = Go("Indicators", c).transform;
@@ -171,6 +171,14 @@ internal static class Scenes
         ui.skinShopCam = Add<Camera>("SkinShopCamera");
         ui.skinShopCam.enabled = false;
         return ui;
+    }
+
+    /// <summary>An input field whose edit event calls that UiManager method.</summary>
+    static TMP_InputField Field(string name, Transform parent, string onEdit)
+    {
+        TMP_InputField field = Add<TMP_InputField>(name, parent);
+        field.onEdit = "UiManager." + onEdit;
+        return field;
     }
 
     static RankingInfo RankingRow(string name, Transform parent)

@@ -30,6 +30,9 @@ namespace TMPro
         public string text = "";
         internal bool selected;
 
+        /// <summary>The Type.Method its edit event calls, as the scene wires it.</summary>
+        internal string onEdit;
+
         /// <summary>Gives the field the focus, as a tap on it would.</summary>
         public void Select() { selected = true; }
     }
