@@ -49,7 +49,6 @@ namespace UnityEngine
 
         public static void Save()
         {
-            Directory.CreateDirectory(Application.persistentDataPath);
             File.WriteAllText(FilePath, JsonSerializer.Serialize(Data, options));
         }
     }
@@ -65,10 +64,10 @@ namespace UnityEngine
         public static NetworkReachability internetReachability { get; internal set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; }
 
-        /// <summary>The folder that PERSISTENT_DATA_PATH names, else ./save.</summary>
+        /// <summary>The folder that PERSISTENT_DATA_PATH names, else ./save; it exists, as on a device.</summary>
         public static string persistentDataPath
         {
-            get { return Path.GetFullPath(Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH") ?? "save"); }
+            get { return Directory.CreateDirectory(Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH") ?? "save").FullName; }
         }
 
         public static void OpenURL(string url) { Console.WriteLine("[app] open " + url); }
