@@ -199,9 +199,7 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float x, y;
-
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        public Rect(float x, float y, float width, float height) { this.width = width; this.height = height; }
 
         public float width { get; set; }
         public float height { get; set; }
@@ -249,7 +247,6 @@ namespace UnityEngine
 
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        internal static float time { get { return (float)now; } }
 
         internal static void Reset() { now = 0; deltaTime = unscaledDeltaTime = 0; }
     }
