@@ -177,10 +177,11 @@ namespace UnityEngine
             return t - (float)Math.Sqrt(r2 - d2);
         }
 
+        static readonly RaycastHit[] rayHit = new RaycastHit[1];
+
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
         {
-            RaycastHit[] hits = new RaycastHit[1];
-            return SphereCastNonAlloc(origin, 0f, direction, hits, maxDistance, layerMask) > 0;
+            return SphereCastNonAlloc(origin, 0f, direction, rayHit, maxDistance, layerMask) > 0;
         }
 
         public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask)
