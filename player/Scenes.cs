@@ -163,6 +163,7 @@ internal static class Scenes
         ui.totalEggsText = Text("TotalEggs", cheat);
 
         ui.playerIndicatorParent = Go("Indicators", c).transform;
+        prefabs = Go("Prefabs", c, false).transform;
         ui.rankingPrefab = RankingRow("RankingRow", prefabs).gameObject;
         ui.finalRankingPrefab = FinalRankingRow(prefabs);
         ui.playerIndicatorPrefab = Indicator(prefabs);
