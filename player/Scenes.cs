@@ -39,7 +39,7 @@ internal static class Scenes
         Add<GameState>("GameState");
         Add<BackButtonManager>("BackButtonManager");
         GameObject prefabs = Go("Prefabs", null, false);
-        UiManager ui = Canvas(prefabs.transform);
+        UiManager ui = Canvas();
         Audio();
         GameObject backend = Go("BackendVariables");
         BackendVariables bv = backend.AddComponent<BackendVariables>();
@@ -52,7 +52,7 @@ internal static class Scenes
         World(ui, Add<LevelManager>("LevelManager"), prefabs.transform, pools.transform);
     }
 
-    static UiManager Canvas(Transform prefabs)
+    static UiManager Canvas()
     {
         GameObject canvas = Go("Canvas");
         Transform c = canvas.transform;
@@ -163,7 +163,7 @@ internal static class Scenes
         ui.totalEggsText = Text("TotalEggs", cheat);
 
         ui.playerIndicatorParent = Go("Indicators", c).transform;
-        prefabs = Go("Prefabs", c, false).transform;
+        Transform prefabs = Go("Prefabs", c, false).transform;
         ui.rankingPrefab = RankingRow("RankingRow", prefabs).gameObject;
         ui.finalRankingPrefab = FinalRankingRow(prefabs);
         ui.playerIndicatorPrefab = Indicator(prefabs);

@@ -143,12 +143,14 @@ namespace UnityEngine
                 Call(mb, mb.messages.onEnable);
                 if (!mb.started && !mb.queued) { mb.queued = true; startQueue.Add(mb); }
             }
-            else if (!live && mb.live)
-            {
-                mb.live = false;
-                Call(mb, mb.messages.onDisable);
-            }
-            if (!active) mb.StopAllCoroutines();
+            else if (!live) Disable(mb, !active);
+        }
+
+        /// <summary>OnDisable if it was live; an inactive or destroyed object's coroutines stop too.</summary>
+        static void Disable(MonoBehaviour mb, bool stopCoroutines)
+        {
+            if (mb.live) { mb.live = false; Call(mb, mb.messages.onDisable); }
+            if (stopCoroutines) mb.StopAllCoroutines();
         }
 
         internal static void SyncTree(GameObject go)
@@ -276,7 +278,7 @@ namespace UnityEngine
             }
             else if (obj is Component c)
             {
-                if (c is MonoBehaviour mb && mb.live) { mb.live = false; Call(mb, mb.messages.onDisable); mb.StopAllCoroutines(); }
+                if (c is MonoBehaviour mb) Disable(mb, true);
                 c.gameObject.components.Remove(c);
                 c.destroyed = true;
             }
@@ -286,11 +288,7 @@ namespace UnityEngine
         static void Disable(GameObject go)
         {
             foreach (Component c in go.components.ToArray())
-            {
-                if (!(c is MonoBehaviour mb)) continue;
-                if (mb.live) { mb.live = false; Call(mb, mb.messages.onDisable); }
-                mb.StopAllCoroutines();
-            }
+                if (c is MonoBehaviour mb) Disable(mb, true);
             foreach (Transform child in go.transform.children.ToArray()) Disable(child.gameObject);
         }
 
