@@ -117,13 +117,17 @@ internal static class Program
         Input.buttonsHeld.Remove(name);
     }
 
-    /// <summary>The state, the main camera, every active object under the canvas and the GUI texts.</summary>
+    /// <summary>The state, the main camera, the leaders still in the round, every active object under the canvas and the GUI texts.</summary>
     internal static string Show()
     {
         var screen = new System.Text.StringBuilder();
         screen.AppendLine("state: " + (GameState.Instance == null ? "none" : GameState.Instance.GetState().ToString()));
         Camera cam = Camera.main;
         screen.AppendLine("camera: " + (cam == null ? "none" : cam.transform.position.ToString()));
+        if (LevelManager.Instance != null)
+            foreach (ParentController leader in LevelManager.Instance.parents)
+                if (leader.survivalTime == -1 && leader.nameAndIcon != null)
+                    screen.AppendLine(string.Format(CultureInfo.InvariantCulture, "leader: {0} ({1:F2}, {2:F2}) {3}", leader.nameAndIcon.name, leader.transform.position.x, leader.transform.position.z, leader.curHealth));
         GameObject canvas = Engine.objects.FirstOrDefault(o => !o.destroyed && o.name == "Canvas" && o.transform.parent == null);
         if (canvas != null && canvas.activeInHierarchy)
             foreach (Transform child in canvas.transform) Describe(child.gameObject, 0, screen);

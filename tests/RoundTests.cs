@@ -24,6 +24,8 @@ public class RoundTests : GameTest
         Assert.InRange(EggSpawner.Instance.spawnedEggs.Count, 30, 200);
         Assert.NotEmpty(PowerSpawner.Instance.spawnedPowers);
         Assert.Contains(Level.parents.Skip(1), p => p.curHealth > 1);
+        foreach (ParentController p in Level.parents)
+            Assert.Contains(string.Format(System.Globalization.CultureInfo.InvariantCulture, "leader: {0} ({1:F2}, {2:F2}) {3}\n", p.nameAndIcon.name, p.transform.position.x, p.transform.position.z, p.curHealth), screen);
         var rows = Level.parents.OrderBy(p => p.rank).ToArray();
         for (int i = 1; i < rows.Length; i++) Assert.True(rows[i - 1].curHealth >= rows[i].curHealth);
         Assert.Equal(0, Engine.errors);
@@ -94,6 +96,7 @@ public class RoundTests : GameTest
         Assert.Equal(health + 10, Player.curHealth);
         Assert.Contains("Killed: " + victim.nameAndIcon.name, Screen);
         Assert.Equal(10, Level.curShells);
+        Assert.DoesNotContain("leader: " + victim.nameAndIcon.name + " (", Screen);
         Assert.Contains(Level.parentDeathPSPooler.pooledObjects, o => o.activeSelf);
 
         ParentController killer = Level.parents.First(p => !p.isPlayer && p.gameObject.activeSelf);
