@@ -519,6 +519,14 @@ internal static class Scenes
         Vector3[] rocks = { V(-12, 0, 6), V(10, 0, -8), V(4, 0, 14), V(-6, 0, -15), V(28, 0, 24), V(-30, 0, -26) };
         for (int i = 0; i < rocks.Length; i++) Obstacle("Rock " + (i + 1), "Obstacles", rocks[i], 2.5f, rock, stage);
         Obstacle("Palm", "NonObs", V(-25, 3, 20), 1.5f, new Material("Palm"), stage);
+        // The island's edge: a closed square of rocks outside the area where eggs and leaders spawn.
+        for (int i = 0; i < 92; i += 4)
+        {
+            Obstacle("Edge", "Obstacles", V(i - 46, 0, 46), 2.5f, rock, stage);
+            Obstacle("Edge", "Obstacles", V(46, 0, 46 - i), 2.5f, rock, stage);
+            Obstacle("Edge", "Obstacles", V(46 - i, 0, -46), 2.5f, rock, stage);
+            Obstacle("Edge", "Obstacles", V(-46, 0, i - 46), 2.5f, rock, stage);
+        }
 
         lm.plusOnePooler = Pool("PlusOne", Effect("PlusOne", prefabs), 10, pools);
         lm.plusTenPooler = Pool("PlusTen", Effect("PlusTen", prefabs), 5, pools);

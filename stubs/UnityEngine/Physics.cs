@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics: sphere colliders, rigidbodies with drag, overlap, ray and sphere-cast queries, OnTriggerEnter.
+// Stand-in for Unity's physics: sphere colliders, rigidbodies with drag kept out of solid colliders, overlap, ray and sphere-cast queries, OnTriggerEnter.
 using System;
 using System.Collections.Generic;
 
@@ -199,7 +199,36 @@ namespace UnityEngine
             return n;
         }
 
-        /// <summary>One fixed step: rigidbodies move, then triggers that begin to overlap a collider send OnTriggerEnter.</summary>
+        /// <summary>
+        /// Moves each rigidbody's solid sphere back to the surface of the solid colliders without a rigidbody that it
+        /// overlaps, and takes away the part of its velocity that points into them. Rigidbodies pass through each other.
+        /// </summary>
+        static bool Collide()
+        {
+            bool moved = false;
+            for (int j = 0; j < count; j++)
+            {
+                if (entries[j].hasBody || entries[j].collider.isTrigger) continue;
+                Overlap(entries[j].position, entries[j].radius, -1, true);
+                foreach (int i in found)
+                {
+                    if (!entries[i].hasBody || entries[i].collider.isTrigger) continue;
+                    Vector3 away = entries[i].position - entries[j].position;
+                    float distance = away.magnitude, depth = entries[i].radius + entries[j].radius - distance;
+                    if (depth <= 0 || distance == 0) continue;
+                    Vector3 normal = away / distance;
+                    Rigidbody body = entries[i].collider.attachedRigidbody;
+                    body.transform.position += normal * depth;
+                    entries[i].position += normal * depth;
+                    float into = Vector3.Dot(body.velocity, normal);
+                    if (into < 0) body.velocity -= normal * into;
+                    moved = true;
+                }
+            }
+            return moved;
+        }
+
+        /// <summary>One fixed step: rigidbodies move and are kept out of solid colliders, then triggers that begin to overlap a collider send OnTriggerEnter.</summary>
         internal static void Simulate(float dt)
         {
             if (rebuilds % 100 == 0) bodies.RemoveAll(b => b.destroyed);
@@ -211,6 +240,7 @@ namespace UnityEngine
                 if (rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * dt;
             }
             Rebuild();
+            if (Collide()) Rebuild();
 
             nowTouching.Clear();
             var entered = new List<KeyValuePair<Collider, Collider>>();
