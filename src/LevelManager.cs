@@ -308,6 +308,7 @@ public class LevelManager : MonoBehaviour {
             }
         }
 
+        SetRanking();
         if (parents[0].survivalTime == -1) {
             UpdateStats();
             AddShells(finalRewardsBasedOnRank[parents[0].rank - 1]);
@@ -391,8 +392,9 @@ public class LevelManager : MonoBehaviour {
     }
 
     internal void SetRanking() {
+        ParentController[] sortedParents = SortParentsBasedOnRank();
         if(UiManager.Instance.canSetRanking) {
-            UiManager.Instance.SetRanking(SortParentsBasedOnRank());
+            UiManager.Instance.SetRanking(sortedParents);
         }
     }
 

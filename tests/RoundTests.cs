@@ -24,6 +24,7 @@ public class RoundTests : GameTest
         Assert.InRange(EggSpawner.Instance.spawnedEggs.Count, 30, 200);
         Assert.NotEmpty(PowerSpawner.Instance.spawnedPowers);
         Assert.Contains(Level.parents.Skip(1), p => p.curHealth > 1);
+        Assert.InRange(Player.transform.position.x, 40f, 44f);
         foreach (ParentController p in Level.parents)
             Assert.Contains(string.Format(System.Globalization.CultureInfo.InvariantCulture, "leader: {0} ({1:F2}, {2:F2}) {3}\n", p.nameAndIcon.name, p.transform.position.x, p.transform.position.z, p.curHealth), screen);
         var rows = Level.parents.OrderBy(p => p.rank).ToArray();
@@ -100,13 +101,16 @@ public class RoundTests : GameTest
         Assert.Contains(Level.parentDeathPSPooler.pooledObjects, o => o.activeSelf);
 
         ParentController killer = Level.parents.First(p => !p.isPlayer && p.gameObject.activeSelf);
-        killer.SpawnChildren(30);
         Wait(1);
+        killer.SpawnChildren(30);
         while (Player.childrenList.Count > 0) Player.ConvertChildToNeutral(Player.childrenList[0]);
         Assert.True(Until(() => !Player.gameObject.activeSelf, () => Player.transform.position = killer.transform.position));
         Assert.Equal(GameStates.DEFEAT_SCREEN, State);
         Assert.Contains("KilledBy: " + killer.nameAndIcon.name, Screen);
-        int reward = Level.finalRewardsBasedOnRank[Player.rank - 1];
+        // Within a second of the ranking list's last update: last among those still in, ahead of those out.
+        int rank = Level.parents.Count(p => p.survivalTime == -1) + 1;
+        int reward = Level.finalRewardsBasedOnRank[rank - 1];
+        Assert.Contains("Rank: " + rank + "\n", Screen);
         Assert.Contains("Reward: " + reward.ToString("00"), Screen);
         Assert.Equal(10 + reward, Level.curShells);
         Assert.Same(killer.transform, CameraFollow.Instance.target);
@@ -151,14 +155,20 @@ public class RoundTests : GameTest
         Do("tap AdsManager.ShowRewardedAdForExtraBabies");
         Wait(1);
         StartRound();
-        Wait(125);
+        Wait(120.95f);
+        // In the round's last frame the player's children drop back as eggs, which asks for no ranking.
+        while (Player.childrenList.Count > 0) Player.ConvertChildToNeutral(Player.childrenList[0]);
+        Wait(4);
         Assert.Equal(GameStates.RESULT_SCREEN, State);
         string screen = Screen;
         Assert.Equal(8, Level.parents.Length);
         Assert.Equal(8, screen.Split('\n').Count(l => l.Trim() == "FinalRankingRow"));
+        var everyone = Level.parents.Select(p => p.transform.position).Concat(EggSpawner.Instance.spawnedEggs.Select(e => e.transform.position));
+        Assert.All(everyone, v => Assert.True(System.Math.Max(System.Math.Abs(v.x), System.Math.Abs(v.z)) < 44f));
         Assert.Contains("Rank: 4th", screen);
         Assert.Contains("Reward: 30", screen);
-        int reward = Level.finalRewardsBasedOnRank[Player.rank - 1];
+        FinalRankingInfo row = UiManager.Instance.finalRankingParent.GetComponentsInChildren<FinalRankingInfo>(false).Single(r => r.nameText.text == "Ann");
+        int reward = int.Parse(row.shellRewardText.text);
         Assert.Equal(reward, Level.curShells);
         Assert.Equal(1, Level.gamesPlayed);
         Assert.Contains("[leaderboard] reported " + Player.curHealth, Printed);
