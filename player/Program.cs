@@ -117,7 +117,10 @@ internal static class Program
         Input.buttonsHeld.Remove(name);
     }
 
-    /// <summary>The state, the main camera, the leaders still in the round, every active object under the canvas and the GUI texts.</summary>
+    /// <summary>
+    /// The state, the main camera, the leaders still in the round, every active object under the canvas with the
+    /// sprite its enabled image draws and its text, the looping music that plays and the GUI texts.
+    /// </summary>
     internal static string Show()
     {
         var screen = new System.Text.StringBuilder();
@@ -131,6 +134,8 @@ internal static class Program
         GameObject canvas = Engine.objects.FirstOrDefault(o => !o.destroyed && o.name == "Canvas" && o.transform.parent == null);
         if (canvas != null && canvas.activeInHierarchy)
             foreach (Transform child in canvas.transform) Describe(child.gameObject, 0, screen);
+        var music = Engine.behaviours.OfType<AudioSource>().Where(a => !a.destroyed && a.loop && a.isPlaying).Select(a => a.clip.name).ToList();
+        foreach (string clip in music.DefaultIfEmpty("off")) screen.AppendLine("music: " + clip);
         foreach (string text in GUI.texts) screen.AppendLine("gui: " + OneLine(text));
         return screen.ToString();
     }
@@ -143,6 +148,12 @@ internal static class Program
         if (label != null && label.enabled) text = label.text;
         TMP_InputField field = go.GetComponent<TMP_InputField>();
         if (field != null) text = field.text;
+        UnityEngine.UI.Image image = go.GetComponent<UnityEngine.UI.Image>();
+        if (image != null && image.enabled)
+        {
+            Sprite sprite = image.overrideSprite != null ? image.overrideSprite : image.sprite;
+            text = "[" + (sprite != null ? sprite.name : "image") + "]" + (text == null ? "" : " " + text);
+        }
         screen.AppendLine(new string(' ', depth * 2) + go.name + (text == null ? "" : ": " + OneLine(text)));
         foreach (Transform child in go.transform) Describe(child.gameObject, depth + 1, screen);
     }

@@ -357,7 +357,8 @@ internal static class Scenes
         Transform screen = ui.skinShopScreen.transform;
         Transform stars = Go("Stars", screen).transform;
         sm.speedStars = new Image[4];
-        for (int i = 0; i < 4; i++) sm.speedStars[i] = Image("Star " + (i + 1), stars);
+        Sprite star = Sprite("Star");
+        for (int i = 0; i < 4; i++) (sm.speedStars[i] = Image("Star " + (i + 1), stars)).sprite = star;
         sm.buySkinButtonGo = Button("Buy", screen, false);
         sm.costWrapper = Go("Cost", screen, false);
         sm.costText = Text("Coconuts", sm.costWrapper.transform);

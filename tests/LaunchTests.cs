@@ -16,7 +16,7 @@ public class LaunchTests : GameTest
         Assert.Contains("Coconuts: 0", Screen);
         Assert.Contains("ExtraBabyCost: 10", Screen);
         Assert.Contains("FreeCoconutsAd: +25", Screen);
-        Assert.True(AudioManager.Instance.musicAS.isPlaying);
+        Assert.Contains("music: Menu\n", Screen);
         Assert.Equal(0, UnityEngine.Engine.errors);
     }
 }

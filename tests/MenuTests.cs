@@ -33,7 +33,7 @@ public class MenuTests : GameTest
         Do("tap SkinsManager.PreviousSkin");
         for (int i = 0; i < 12; i++) Do("tap SkinsManager.NextSkin");
         Assert.Contains("Coconuts: 900", Screen);
-        Assert.Equal(new[] { true, true, true, true }, SkinsManager.Instance.speedStars.Select(s => s.enabled));
+        Assert.Contains("Star 4: [Star]", Screen);
         Do("tap SkinsManager.BuyOrSelectSkin");
         Assert.True(SkinsManager.Instance.skins[10].isLocked);
         Assert.Equal(350, Level.curShells);
@@ -98,10 +98,9 @@ public class MenuTests : GameTest
         Do("tap UiManager.SoundToggle");
         Do("tap UiManager.VibrationToggle");
         Do("tap UiManager.MusicToggle");
-        Assert.Same(UiManager.Instance.soundOffSprite, UiManager.Instance.soundToggleImage.overrideSprite);
-        Assert.Same(UiManager.Instance.musicOffSprite, UiManager.Instance.musicToggleImage.overrideSprite);
+        Assert.Contains("Sound: [SoundOff]\n  Vibration: [VibrationOff]\n  Music: [MusicOff]\n", Screen);
         Assert.False(AudioManager.Instance.soundOn);
-        Assert.False(AudioManager.Instance.musicAS.isPlaying);
+        Assert.Contains("music: off\n", Screen);
         Assert.False(HapticFeedback.vibrationOn);
         Do("tap UiManager.ShowSettingsPopup false");
         Assert.Equal(GameStates.MENU_SCREEN, State);
@@ -112,7 +111,7 @@ public class MenuTests : GameTest
         Assert.False(HapticFeedback.vibrationOn);
         Assert.Same(UiManager.Instance.vibrationOffSprite, UiManager.Instance.vibrationToggleImage.overrideSprite);
         Do("tap UiManager.MusicToggle");
-        Assert.True(AudioManager.Instance.musicAS.isPlaying);
+        Assert.Contains("music: Menu\n", Screen);
     }
 
     [Fact]

@@ -162,7 +162,8 @@ public class RoundTests : GameTest
         Assert.Equal(GameStates.RESULT_SCREEN, State);
         string screen = Screen;
         Assert.Equal(8, Level.parents.Length);
-        Assert.Equal(8, screen.Split('\n').Count(l => l.Trim() == "FinalRankingRow"));
+        Assert.Equal(8, screen.Split('\n').Count(l => l.Trim().StartsWith("FinalRankingRow: [")));
+        Assert.Contains("RankIcon: [Gold]", screen);
         var everyone = Level.parents.Select(p => p.transform.position).Concat(EggSpawner.Instance.spawnedEggs.Select(e => e.transform.position));
         Assert.All(everyone, v => Assert.True(System.Math.Max(System.Math.Abs(v.x), System.Math.Abs(v.z)) < 44f));
         Assert.Contains("Rank: 4th", screen);
