@@ -126,7 +126,8 @@ public class ServiceTests : GameTest
         StartRound(1);
         Wait(4);
         Do("tap UiManager.ShowLeaderboardUI");
-        Assert.Contains("[leaderboard] 1 Local User " + Player.curHealth, Printed);
+        string board = "[leaderboard] 1 Local User " + Player.curHealth + "\n";
+        Assert.Contains(board, Printed);
         Do("net off");
         Do("tap UiManager.ShowLeaderboardUI");
         Assert.EndsWith("[toast] No Internet Connectivity\n", Printed.Replace("\r", ""));
@@ -135,6 +136,11 @@ public class ServiceTests : GameTest
         Assert.False(UiManager.Instance.globalLeaderboardButton.interactable);
         Do("tap UiManager.ShowFriends");
         Assert.True(UiManager.Instance.friendsDisplay.activeSelf && !UiManager.Instance.globalDisplay.activeSelf);
+
+        Do("net on");
+        Relaunch();
+        Do("tap UiManager.ShowLeaderboardUI");
+        Assert.EndsWith(board, Printed.Replace("\r", ""));
     }
 
     [Fact]

@@ -1,7 +1,9 @@
-// Stand-in for Unity's Social API on its local platform: one local user and the local leaderboards.
+// Stand-in for Unity's Social API on its local platform: one local user and the local leaderboards, kept in a file.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
@@ -65,12 +67,14 @@ namespace UnityEngine
     public static class Social
     {
         static LocalUser user = new LocalUser();
-        static readonly Dictionary<string, List<IScore>> boards = new Dictionary<string, List<IScore>>();
+        static Dictionary<string, List<IScore>> boards;
 
         static Social()
         {
-            Engine.resets.Add(() => { user = new LocalUser(); boards.Clear(); });
+            Engine.resets.Add(() => { user = new LocalUser(); boards = null; });
         }
+
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "leaderboards.json"); } }
 
         public static ILocalUser localUser { get { return user; } }
 
@@ -84,9 +88,13 @@ namespace UnityEngine
 
         internal static void Authenticate() { user.authenticated = true; }
 
-        /// <summary>The board's scores, best first.</summary>
+        /// <summary>The board's scores, best first; the boards are read from their file at first use.</summary>
         internal static List<IScore> Board(string board)
         {
+            if (boards == null)
+                boards = !File.Exists(FilePath) ? new Dictionary<string, List<IScore>>()
+                    : JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, long>>>(File.ReadAllText(FilePath)).ToDictionary(
+                        b => b.Key, b => b.Value.Select(s => (IScore)new Score { userID = s.Key, value = s.Value }).OrderByDescending(s => s.value).ToList());
             if (!boards.TryGetValue(board, out List<IScore> list)) boards[board] = list = new List<IScore>();
             return list;
         }
@@ -101,6 +109,7 @@ namespace UnityEngine
             list.Remove(old);
             list.Add(new Score { userID = user.id, value = score });
             list.Sort((a, b) => b.value.CompareTo(a.value));
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(boards.ToDictionary(b => b.Key, b => b.Value.ToDictionary(s => s.userID, s => s.value))));
             return true;
         }
     }
