@@ -305,6 +305,7 @@ internal static class Scenes
         iap.speed = Item("speed_pack", 10, shop);
         iap.shield = Item("shield_pack", 10, shop);
         iap.removeAds = Item("remove_ads", 0, shop);
+        iap.removeAds.descriptionText.text = "Remove all ads";
         iap.restoreButtonGO = Button("Restore", shop);
         Transform pack = ui.starterPackPopup.transform;
         iap.starterPack = new StoreItem { itemStoreID = "starter_pack", priceText = Text("Price", pack) };

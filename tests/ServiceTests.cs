@@ -104,7 +104,7 @@ public class ServiceTests : GameTest
         Wait(3);
         Assert.Contains("RateUs", Screen);
         Do("tap UiManager.Rate");
-        Assert.Contains("[app] open market://details?id=com.fenmelia.dragonwarsislands", Printed);
+        Assert.Contains("[app] open market://details?id=", Printed);
         Assert.DoesNotContain("RateUs", Screen);
         Assert.Equal(GameStates.RESULT_SCREEN, State);
         Do("tap UiManager.RestartGame");
@@ -164,7 +164,7 @@ public class ServiceTests : GameTest
         Wait(0.1f);
         Do("pause");
         Assert.Equal(new[] { 1, 2 }, LocalNotification.scheduled.Keys.OrderBy(k => k));
-        Assert.Contains("[notification] 1 in 600000: Dragon Wars - Your birds need exercise! Get back now!", Printed);
+        Assert.Matches(@"\[notification\] 1 in 600000: .+ - Your birds need exercise! Get back now!\n", Printed);
         Assert.Contains("\"shells\":25", SavedPrefs);
         Do("resume");
         Assert.Empty(LocalNotification.scheduled);

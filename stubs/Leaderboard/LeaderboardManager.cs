@@ -8,7 +8,7 @@ namespace AppAdvisory.social
 {
     public static class LeaderboardManager
     {
-        const string Board = "aerowars_total_score";
+        const string Board = "total_score";
 
         /// <summary>Signs the local user in and records it, as the service's sign-in does.</summary>
         public static void Init()
