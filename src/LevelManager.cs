@@ -176,6 +176,7 @@ public class LevelManager : MonoBehaviour {
 
         if(!isFirstTime && PlayerPrefs.GetInt("GoogleLeaderboardsLoggedIn", 0) == 1) {
             LeaderboardManager.Init();
+            UiManager.Instance.PopulateLeaderboards();
         }
 
         ProgressManager.Instance.SetMenuValues();

@@ -126,7 +126,8 @@ public class ServiceTests : GameTest
         StartRound(1);
         Wait(4);
         Do("tap UiManager.ShowLeaderboardUI");
-        string board = "[leaderboard] 1 Local User " + Player.curHealth + "\n";
+        int score = Player.curHealth;
+        string board = "[leaderboard] 1 Local User " + score + "\n";
         Assert.Contains(board, Printed);
         Do("net off");
         Do("tap UiManager.ShowLeaderboardUI");
@@ -141,6 +142,12 @@ public class ServiceTests : GameTest
         Relaunch();
         Do("tap UiManager.ShowLeaderboardUI");
         Assert.EndsWith(board, Printed.Replace("\r", ""));
+        string row = @"\n\s+Rank: 1\n\s+Icon: \[sprite\]\n\s+IconBG: \[image\]\n\s+Name: Local User\n\s+Score: " + score + "\n";
+        Assert.Matches(@"Friends\n\s+Content\n\s+LeaderboardRow: \[FriendsBG\]" + row, Screen);
+        Assert.Single(Screen.Split('\n'), l => l.Contains("LeaderboardRow"));
+        Do("tap UiManager.ShowGlobal");
+        Assert.Matches(@"Global\n\s+Content\n\s+LeaderboardRow: \[GlobalBG\]" + row, Screen);
+        Assert.Single(Screen.Split('\n'), l => l.Contains("LeaderboardRow"));
     }
 
     [Fact]

@@ -26,7 +26,7 @@ namespace AppAdvisory.social
 
         public static void ShowLeaderboardUI()
         {
-            List<IScore> scores = Social.Board(Board);
+            List<IScore> scores = Social.Board();
             if (scores.Count == 0) Console.WriteLine("[leaderboard] no scores");
             for (int i = 0; i < scores.Count; i++)
                 Console.WriteLine("[leaderboard] " + (i + 1) + " " + Social.localUser.userName + " " + scores[i].value);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Social API on its local platform: one local user and the local leaderboards, kept in a file.
+// Stand-in for Unity's Social API on its local platform: one local user and a single local leaderboard, whatever id a report or a load names, kept in a file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,7 +56,7 @@ namespace UnityEngine.SocialPlatforms
 
         public void LoadScores(Action<bool> callback)
         {
-            scores = Social.Board(id).ToArray();
+            scores = Social.Board().ToArray();
             callback(true);
         }
     }
@@ -67,11 +67,11 @@ namespace UnityEngine
     public static class Social
     {
         static LocalUser user = new LocalUser();
-        static Dictionary<string, List<IScore>> boards;
+        static List<IScore> board;
 
         static Social()
         {
-            Engine.resets.Add(() => { user = new LocalUser(); boards = null; });
+            Engine.resets.Add(() => { user = new LocalUser(); board = null; });
         }
 
         static string FilePath { get { return Path.Combine(Application.persistentDataPath, "leaderboards.json"); } }
@@ -88,28 +88,27 @@ namespace UnityEngine
 
         internal static void Authenticate() { user.authenticated = true; }
 
-        /// <summary>The board's scores, best first; the boards are read from their file at first use.</summary>
-        internal static List<IScore> Board(string board)
+        /// <summary>The board's scores, best first; the board is read from its file at first use.</summary>
+        internal static List<IScore> Board()
         {
-            if (boards == null)
-                boards = !File.Exists(FilePath) ? new Dictionary<string, List<IScore>>()
-                    : JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, long>>>(File.ReadAllText(FilePath)).ToDictionary(
-                        b => b.Key, b => b.Value.Select(s => (IScore)new Score { userID = s.Key, value = s.Value }).OrderByDescending(s => s.value).ToList());
-            if (!boards.TryGetValue(board, out List<IScore> list)) boards[board] = list = new List<IScore>();
-            return list;
+            if (board == null)
+                board = !File.Exists(FilePath) ? new List<IScore>()
+                    : JsonSerializer.Deserialize<Dictionary<string, long>>(File.ReadAllText(FilePath))
+                        .Select(s => (IScore)new Score { userID = s.Key, value = s.Value }).OrderByDescending(s => s.value).ToList();
+            return board;
         }
 
-        /// <summary>Keeps the local user's best score on the board; refused while nobody is signed in.</summary>
-        internal static bool ReportScore(long score, string board)
+        /// <summary>Keeps the local user's best score on the one board, whatever its id; refused while nobody is signed in.</summary>
+        internal static bool ReportScore(long score, string boardId)
         {
             if (!user.authenticated) return false;
-            List<IScore> list = Board(board);
+            List<IScore> list = Board();
             IScore old = list.FirstOrDefault(s => s.userID == user.id);
             if (old != null && old.value >= score) return true;
             list.Remove(old);
             list.Add(new Score { userID = user.id, value = score });
             list.Sort((a, b) => b.value.CompareTo(a.value));
-            File.WriteAllText(FilePath, JsonSerializer.Serialize(boards.ToDictionary(b => b.Key, b => b.Value.ToDictionary(s => s.userID, s => s.value))));
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(list.ToDictionary(s => s.userID, s => s.value)));
             return true;
         }
     }
