@@ -143,11 +143,13 @@ public class ServiceTests : GameTest
         Do("tap UiManager.ShowLeaderboardUI");
         Assert.EndsWith(board, Printed.Replace("\r", ""));
         string row = @"\n\s+Rank: 1\n\s+Icon: \[sprite\]\n\s+IconBG: \[image\]\n\s+Name: Local User\n\s+Score: " + score + "\n";
-        Assert.Matches(@"Friends\n\s+Content\n\s+LeaderboardRow: \[FriendsBG\]" + row, Screen);
-        Assert.Single(Screen.Split('\n'), l => l.Contains("LeaderboardRow"));
+        string screen = Screen;
+        Assert.Matches(@"Friends\n\s+Content\n\s+LeaderboardRow: \[FriendsBG\]" + row, screen);
+        Assert.Single(screen.Split('\n'), l => l.Contains("LeaderboardRow"));
         Do("tap UiManager.ShowGlobal");
-        Assert.Matches(@"Global\n\s+Content\n\s+LeaderboardRow: \[GlobalBG\]" + row, Screen);
-        Assert.Single(Screen.Split('\n'), l => l.Contains("LeaderboardRow"));
+        screen = Screen;
+        Assert.Matches(@"Global\n\s+Content\n\s+LeaderboardRow: \[GlobalBG\]" + row, screen);
+        Assert.Single(screen.Split('\n'), l => l.Contains("LeaderboardRow"));
     }
 
     [Fact]

@@ -8,8 +8,6 @@ namespace AppAdvisory.social
 {
     public static class LeaderboardManager
     {
-        const string Board = "total_score";
-
         /// <summary>Signs the local user in and records it, as the service's sign-in does.</summary>
         public static void Init()
         {
@@ -20,7 +18,7 @@ namespace AppAdvisory.social
 
         public static void ReportScore(int score)
         {
-            bool reported = Social.ReportScore(score, Board);
+            bool reported = Social.ReportScore(score);
             Console.WriteLine(reported ? "[leaderboard] reported " + score : "[leaderboard] not signed in");
         }
 

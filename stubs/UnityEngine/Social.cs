@@ -98,8 +98,8 @@ namespace UnityEngine
             return board;
         }
 
-        /// <summary>Keeps the local user's best score on the one board, whatever its id; refused while nobody is signed in.</summary>
-        internal static bool ReportScore(long score, string boardId)
+        /// <summary>Keeps the local user's best score on the one board; refused while nobody is signed in.</summary>
+        internal static bool ReportScore(long score)
         {
             if (!user.authenticated) return false;
             List<IScore> list = Board();
