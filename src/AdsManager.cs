@@ -111,6 +111,8 @@ public class AdsManager : MonoBehaviour
         else
         {
             ToastHelper.ShowToast("No Ads Available. Try later.", false);
+
+            adForExtraBabies = false;
         }
     }
 
@@ -143,6 +145,8 @@ public class AdsManager : MonoBehaviour
         else
         {
             ToastHelper.ShowToast("No Ads Available. Try later.", false);
+
+            adsForFreeStars = false;
         }
     }
 
@@ -175,6 +179,8 @@ public class AdsManager : MonoBehaviour
         else
         {
             ToastHelper.ShowToast("No Ads Available. Try later.", false);
+
+            adForDoubleCoins = false;
         }
     }
 
