@@ -41,9 +41,9 @@ public class CameraObstacleHider : MonoBehaviour
 					MeshRenderer mesh = hitInfos[i].collider.GetComponent<MeshRenderer>();
 					if(mesh == null)
 						mesh = hitInfos[i].collider.GetComponentInParent<MeshRenderer>();
-					if(mesh == null)
+					if(mesh == null && hitInfos[i].collider.transform.parent != null)
 						mesh = hitInfos[i].collider.transform.parent.GetComponentInParent<MeshRenderer>();
-					if(!curRenderers.Contains(mesh))
+					if(mesh != null && !curRenderers.Contains(mesh))
 					{
 						curRenderers.Add(mesh);
 						prevMats.Add(curRenderers[curRenderers.Count - 1].sharedMaterial);

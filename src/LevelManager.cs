@@ -108,7 +108,7 @@ public class LevelManager : MonoBehaviour {
         bottomRightTransform = bottomRightTransformIOS;
 
         for (int i = spawnPoints.Length - 1; i > 0; --i) {
-            int j = UnityEngine.Random.Range(0, i);
+            int j = UnityEngine.Random.Range(0, i + 1);
             //switches array locations
             Transform tempTransform = spawnPoints[i];
             spawnPoints[i] = spawnPoints[j];

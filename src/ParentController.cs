@@ -292,7 +292,7 @@ public class ParentController : MonoBehaviour, System.IComparable<ParentControll
         if (isPlayer)
         {
             LevelManager.Instance.BabyLostEffect();
-            CameraFollow.Instance.SetHealth(curHealth);
+            CameraFollow.Instance.SetHealth(curHealth - 1);
         }
 
         // The receiver gains its child before this leader's count drops.
@@ -609,7 +609,8 @@ public class ParentController : MonoBehaviour, System.IComparable<ParentControll
                         }
                     }
 
-                    childIndex++;
+                    if (childIndex < childrenList.Count && childrenList[childIndex] == child)
+                        childIndex++;
                 }
             }
             else

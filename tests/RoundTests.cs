@@ -24,11 +24,12 @@ public class RoundTests : GameTest
         Assert.InRange(EggSpawner.Instance.spawnedEggs.Count, 30, 200);
         Assert.NotEmpty(PowerSpawner.Instance.spawnedPowers);
         Assert.Contains(Level.parents.Skip(1), p => p.curHealth > 1);
-        Assert.InRange(Player.transform.position.x, 40f, 44f);
         foreach (ParentController p in Level.parents)
             Assert.Contains(string.Format(System.Globalization.CultureInfo.InvariantCulture, "leader: {0} ({1:F2}, {2:F2}) {3}\n", p.nameAndIcon.name, p.transform.position.x, p.transform.position.z, p.curHealth), screen);
         var rows = Level.parents.OrderBy(p => p.rank).ToArray();
         for (int i = 1; i < rows.Length; i++) Assert.True(rows[i - 1].curHealth >= rows[i].curHealth);
+        Wait(5);
+        Assert.InRange(Player.transform.position.x, 40f, 44f);
         Assert.Equal(0, Engine.errors);
     }
 
@@ -215,5 +216,12 @@ public class RoundTests : GameTest
         rock.transform.position = new Vector3(100, 0, 100);
         Wait(0.5f);
         Assert.Same(material, rock.sharedMaterial);
+
+        // An unseen wall: a collider on the obstacle layer with no renderer and no parent.
+        GameObject wall = new GameObject("Wall") { layer = LayerMask.NameToLayer("Obstacles") };
+        wall.AddComponent<SphereCollider>().radius = 2f;
+        wall.transform.position = Player.transform.position + new Vector3(0, 7, -5);
+        Wait(0.5f);
+        Assert.Equal(0, Engine.errors);
     }
 }
