@@ -112,7 +112,8 @@ public class SkinsManager : MonoBehaviour
 
 	/// <summary>
 	/// Picks an opponent skin that is unlocked, no faster than the player's, not yet used and with
-	/// an untaken colorId. usedSkins must be non-empty.
+	/// an untaken colorId. When none is left, the cheapest skin not yet used. usedSkins must be
+	/// non-empty.
 	/// </summary>
 	internal Skin GetUnusedSkin()
 	{
@@ -123,6 +124,8 @@ public class SkinsManager : MonoBehaviour
 		{
 			// A rejected skin is removed from the copy so it is not drawn again.
 			cpySkins.Remove(rand);
+			if (cpySkins.Count == 0)
+				return skins.First(x => !usedSkins.Contains(x));
 			rand = cpySkins[UnityEngine.Random.Range(0, cpySkins.Count)];
 		}
 		return rand;
@@ -199,6 +202,12 @@ public class SkinsManager : MonoBehaviour
 			selectSkinButtonGO.SetActive(!skins[shopIndex].isLocked);
 			buySkinButtonGo.SetActive(skins[shopIndex].isLocked);
 			costWrapper.SetActive(skins[shopIndex].isLocked);
+		}
+		else
+		{
+			selectSkinButtonGO.SetActive(false);
+			buySkinButtonGo.SetActive(false);
+			costWrapper.SetActive(false);
 		}
 
 		SetSpeedStars(shopIndex);

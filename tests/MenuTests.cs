@@ -27,7 +27,9 @@ public class MenuTests : GameTest
     [Fact]
     public void The_skin_shop_browses_buys_and_dresses_the_player_and_opponents()
     {
-        Launch(false, ("shells", 350));
+        // A save with one of the free skins locked leaves the seven opponents six skins that fit.
+        Launch(false, ("shells", 350), ("skinLocked_blue", 1));
+        Assert.Equal(8, Level.parents.Select(p => p.skin.colorId).Distinct().Count());
         Do("tap UiManager.ShowSkinShop");
         Assert.Contains("SkinShop", Screen);
         Do("tap SkinsManager.PreviousSkin");
@@ -49,6 +51,11 @@ public class MenuTests : GameTest
         Assert.All(Level.parents.Skip(1), p => Assert.True(p.skin.speed <= gold.speed && !p.skin.isLocked));
         Assert.Contains("\"selectedSkinIndex\":8", SavedPrefs);
         Assert.Contains("\"skinLocked_gold\":0", SavedPrefs);
+        Do("tap SkinsManager.NextSkin");
+        Do("tap SkinsManager.PreviousSkin");
+        string screen = Screen;
+        Assert.Contains("Selected", screen);
+        Assert.DoesNotMatch(@"\n\s*(Buy|Select|Cost)\b", screen);
         Do("tap UiManager.ShowMenuScreen");
         Assert.Equal(GameStates.MENU_SCREEN, State);
         Assert.Contains("Menu", Screen);
