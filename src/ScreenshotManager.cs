@@ -70,7 +70,6 @@ public class ScreenshotManager : MonoBehaviour
 
 		print("----------- screenshot shared");
 		UnityNativeShareKit.NativeWrapper.ShareScreenshotAndText("https://play.google.com/store/apps/details?id=com.fenmelia.dragonwarsislands", screenshotPath, true, "Select App To Share With");
-		UnityNativeShareKit.NativeWrapper.ShareScreenshotAndText("", screenshotPath, true, "Select App To Share With");
 	}
 
 }

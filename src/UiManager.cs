@@ -177,7 +177,7 @@ public class UiManager : MonoBehaviour
             goldenEggChance = 0;
         if (goldenEggChance > 100)
             goldenEggChance = 100;
-        totalEggs = (int)(startingEggs + (startingEggs * goldenEggChance * 9 / 100f) + (eggsPerSecond * 120) + (eggsPerSecond * 120f * goldenEggChance * 9f / 100));
+        totalEggs = (int)(startingEggs + (startingEggs * goldenEggChance * 9 / 100f) + (eggsPerSecond * LevelManager.Instance.playTime) + (eggsPerSecond * 120f * goldenEggChance * 9f / 100));
         totalEggsText.text = totalEggs.ToString();
     }
 
@@ -795,6 +795,8 @@ public class UiManager : MonoBehaviour
     IEnumerator LoadUserAvatars(IUserProfile[] users, IScore[] scores)
     {
         int friendsRank = 1, globalRank = 1;
+        // An avatar that is missing or not loaded within 5 s leaves the row's icon as it is.
+        float giveUpTime = Time.realtimeSinceStartup + 5f;
         yield return new WaitUntil(() =>
         {
             int numNulls = 0;
@@ -805,7 +807,7 @@ public class UiManager : MonoBehaviour
                     numNulls++;
                 }
             }
-            return numNulls == 0;
+            return numNulls == 0 || Time.realtimeSinceStartup > giveUpTime;
         });
 
         for (int i = 0; i < users.Length; i++)
@@ -830,7 +832,8 @@ public class UiManager : MonoBehaviour
     {
         displayItem.bg.sprite = bgSprite;
         displayItem.rankText.text = rank.ToString();
-        displayItem.icon.sprite = Sprite.Create(user.image, new Rect(0, 0, user.image.width, user.image.height), Vector2.one * 0.5f);
+        if (user.image != null)
+            displayItem.icon.sprite = Sprite.Create(user.image, new Rect(0, 0, user.image.width, user.image.height), Vector2.one * 0.5f);
         displayItem.nameText.text = user.userName;
         displayItem.ScoreText.text = score.ToString();
     }

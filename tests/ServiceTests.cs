@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using U3DNative;
 using UnityEngine;
 using Xunit;
@@ -150,6 +151,13 @@ public class ServiceTests : GameTest
         screen = Screen;
         Assert.Matches(@"Global\n\s+Content\n\s+LeaderboardRow: \[GlobalBG\]" + row, screen);
         Assert.Single(screen.Split('\n'), l => l.Contains("LeaderboardRow"));
+
+        // A player with no avatar still gets the row, once the wait for the avatar gives up.
+        ((UnityEngine.SocialPlatforms.LocalUser)Social.localUser).image = null;
+        Do("tap UiManager.RestartGame");
+        Wait(10);
+        Do("tap UiManager.ShowGlobal");
+        Assert.Matches(@"LeaderboardRow: \[GlobalBG\]\n\s+Rank: 1\n\s+Icon: \[image\]\n\s+IconBG: \[image\]\n\s+Name: Local User\n", Screen);
     }
 
     [Fact]
@@ -160,7 +168,8 @@ public class ServiceTests : GameTest
         Wait(0.2f);
         byte[] png = File.ReadAllBytes(Path.Combine(dataPath, "screenshot.png"));
         Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
-        Assert.Contains("[share]  " + Path.Combine(dataPath, "screenshot.png"), Printed);
+        string share = Assert.Single(Printed.Split('\n'), l => l.StartsWith("[share]"));
+        Assert.Matches(@"^\[share\] \S+ " + Regex.Escape(Path.Combine(dataPath, "screenshot.png")) + "$", share);
         Assert.Contains("ShareScore: 1", Screen);
         Assert.False(UiManager.Instance == null || ScreenshotManager.Instance.screenshotCamera.enabled);
     }

@@ -247,6 +247,7 @@ namespace UnityEngine
 
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
+        public static float realtimeSinceStartup { get { return (float)now; } }
 
         internal static void Reset() { now = 0; deltaTime = unscaledDeltaTime = 0; }
     }

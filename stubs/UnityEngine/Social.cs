@@ -39,7 +39,7 @@ namespace UnityEngine.SocialPlatforms
         public string id { get { return "0"; } }
         public string userName { get { return "Local User"; } }
         public bool isFriend { get { return false; } }
-        public Texture2D image { get; } = new Texture2D(1, 1);
+        public Texture2D image { get; internal set; } = new Texture2D(1, 1);
         public bool authenticated { get; internal set; }
     }
 
