@@ -67,7 +67,7 @@ public class ChildController : MonoBehaviour
         moveToDir = LevelManager.CustomNormalize(followPoint.position - myTransform.position) * parent.childMovementSpeed;
         if(parent.canMoveChildren)
         StartCoroutine(DelayedMeshAnimationPlay());
-        layerMask = (LayerMask)parent.layerMask & ~(1 << gameObject.layer) & ~(1 << LayerMask.NameToLayer("Obstacles")) & ~(1 << LayerMask.NameToLayer("Egg"));
+        layerMask = parent.layerMask & ~(1 << gameObject.layer) & ~(1 << LayerMask.NameToLayer("Obstacles")) & ~(1 << LayerMask.NameToLayer("Egg"));
     }
     IEnumerator DelayedMeshAnimationPlay()
     {

@@ -187,7 +187,7 @@ public class EnemyMovementScript : MonoBehaviour
                     
                 }
                 //look for eggs. priority: golden eggs, then closer distance
-                number = Physics.OverlapSphereNonAlloc(myTransform.position, checkRadius, eggCols, LayerMask.GetMask(new string[] { "Egg" }), QueryTriggerInteraction.Collide);
+                number = Physics.OverlapSphereNonAlloc(myTransform.position, checkRadius, eggCols, LayerMask.GetMask("Egg"), QueryTriggerInteraction.Collide);
                 if (number > 0)
                 {
                     for (int i = 0; i < number; i++)

@@ -193,7 +193,7 @@ public class LevelManager : MonoBehaviour {
         
         PlayerPrefs.SetInt("shells", curShells);
         
-        PlayerPrefs.SetInt("bestScore", bestScore); ;
+        PlayerPrefs.SetInt("bestScore", bestScore);
         PlayerPrefs.SetInt("totalScore", totalScore);
         PlayerPrefs.SetInt("speedPowerCount", speedPowerCount);
         PlayerPrefs.SetInt("shieldPowerCount", shieldPowerCount);

@@ -414,11 +414,11 @@ public class ParentController : MonoBehaviour, System.IComparable<ParentControll
         isShieldOn = true;
         PowerSpawner.Instance.shieldEffect.SetActive(true);
         // Runs when the UI timer finishes: clears the flag and hides the effect.
-        System.Action onPowerCompletion = new System.Action(() =>
+        System.Action onPowerCompletion = () =>
         {
             isShieldOn = false;
             PowerSpawner.Instance.shieldEffect.SetActive(false);
-        });
+        };
 
         ShowPowerUI(powerUiGo, powerDurationImage, powerDuration, onPowerCompletion);
     }
@@ -457,7 +457,7 @@ public class ParentController : MonoBehaviour, System.IComparable<ParentControll
         childMovementSpeed *= PowerSpawner.Instance.playerSpeedMultiplier;
 
         isOnTurbo = true;
-        System.Action onPowerCompletion = new System.Action(() =>
+        System.Action onPowerCompletion = () =>
         {
             isOnTurbo = false;
             PlayerMovement.Instance.movementSpeed /= PowerSpawner.Instance.playerSpeedMultiplier;
@@ -475,7 +475,7 @@ public class ParentController : MonoBehaviour, System.IComparable<ParentControll
             }
 
             childMovementSpeed /= PowerSpawner.Instance.playerSpeedMultiplier;
-        });
+        };
 
         ShowPowerUI(powerUiGo, powerDurationImage, powerDuration, onPowerCompletion);
     }

@@ -285,7 +285,7 @@ public class UiManager : MonoBehaviour
 
         if (!Application.isEditor)
         {
-            GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GAProgressionStatus.Start, "game");
+            GameAnalytics.NewProgressionEvent(GAProgressionStatus.Start, "game");
         }
     }
 
@@ -307,7 +307,7 @@ public class UiManager : MonoBehaviour
         {
             if (!Application.isEditor)
             {
-                GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GAProgressionStatus.Fail, "game", LevelManager.Instance.parents[0].curHealth);
+                GameAnalytics.NewProgressionEvent(GAProgressionStatus.Fail, "game", LevelManager.Instance.parents[0].curHealth);
             }
             LevelManager.Instance.SaveGame();
         }
@@ -404,11 +404,11 @@ public class UiManager : MonoBehaviour
             {
                 if (playerRank <= 3)
                 {
-                    GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GAProgressionStatus.Complete, "game", LevelManager.Instance.parents[0].curHealth);
+                    GameAnalytics.NewProgressionEvent(GAProgressionStatus.Complete, "game", LevelManager.Instance.parents[0].curHealth);
                 }
                 else
                 {
-                    GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GAProgressionStatus.Fail, "game", LevelManager.Instance.parents[0].curHealth);
+                    GameAnalytics.NewProgressionEvent(GAProgressionStatus.Fail, "game", LevelManager.Instance.parents[0].curHealth);
                 }
             }
         }
@@ -516,7 +516,7 @@ public class UiManager : MonoBehaviour
     {
         if (!Application.isEditor)
         {
-            GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GAProgressionStatus.Fail, "game", LevelManager.Instance.parents[0].curHealth);
+            GameAnalytics.NewProgressionEvent(GAProgressionStatus.Fail, "game", LevelManager.Instance.parents[0].curHealth);
         }
 
         AudioManager.Instance.PlayPlaneSound();
