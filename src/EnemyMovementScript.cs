@@ -34,7 +34,7 @@ public class EnemyMovementScript : MonoBehaviour
     [SerializeField] private Vector3 newPos;
 
     private bool allowWander;
-    private Coroutine checkNearByMermaidRoutine;
+    private Coroutine checkNearByAgentRoutine;
     private ParentController parentController;
 
     private Collider[] otherEnemyCols;
@@ -75,7 +75,7 @@ public class EnemyMovementScript : MonoBehaviour
 
         otherParentsCloseBy = new List<ParentController>();
         dir = Vector3.right * movementSpeed;
-        checkNearByMermaidRoutine = StartCoroutine(CheckNearByAgent());
+        checkNearByAgentRoutine = StartCoroutine(CheckNearByAgent());
         egg = null;
         allowWander = true;
         parent.StartMovement();
@@ -84,9 +84,9 @@ public class EnemyMovementScript : MonoBehaviour
 
     internal void StopMovement()
     {
-        if (checkNearByMermaidRoutine != null)
+        if (checkNearByAgentRoutine != null)
         {
-            StopCoroutine(checkNearByMermaidRoutine);
+            StopCoroutine(checkNearByAgentRoutine);
         }
         dir = Vector3.zero;
         parent.StopMovement();

@@ -127,10 +127,10 @@ public class LevelManager : MonoBehaviour {
             parents[i].parentIndex = i;
             parents[i].name = LayerMask.LayerToName(enemyLayers[i - 1]);
             
-            Transform[] carObjects = parents[i].transform.GetComponentsInChildren<Transform>(true);
+            Transform[] parentTransforms = parents[i].transform.GetComponentsInChildren<Transform>(true);
 
-            for (int j = 0; j < carObjects.Length; j++) {
-                carObjects[j].gameObject.layer = enemyLayers[i - 1];
+            for (int j = 0; j < parentTransforms.Length; j++) {
+                parentTransforms[j].gameObject.layer = enemyLayers[i - 1];
             }
             
             pos = spawnPoints[i].position;
