@@ -7,7 +7,7 @@ using UnityEngine;
 
 /// <summary>
 /// Does the Unity player's part: loads BufferScene, runs frames, turns typed lines into input and
-/// shows the screen as text. See shared/DESIGN.md for the commands.
+/// shows the screen as text. See README.md for the commands.
 /// </summary>
 internal static class Program
 {
